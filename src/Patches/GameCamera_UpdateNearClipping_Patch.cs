@@ -1,0 +1,34 @@
+/*
+ * Replaces the game's near clipping while first person is active: the near clip plane is pinned at
+ * 0.05 and the game's method is skipped. Without first person or a camera, the game's method runs.
+ */
+using BetterCamera.Core;
+using BetterCamera.FirstPerson;
+using HarmonyLib;
+
+namespace BetterCamera.Patches;
+
+/// <summary>Holds a close near clip plane in first person, in place of the game's own near clipping.</summary>
+[HarmonyPatch(typeof(GameCamera), nameof(GameCamera.UpdateNearClipping))]
+[Feature("Close clipping plane")]
+internal static class GameCamera_UpdateNearClipping_Patch
+{
+    public const string Feature = "Close clipping plane";
+
+    [HarmonyPrefix]
+    private static bool Prefix(GameCamera __instance)
+    {
+        if (!FirstPersonSettings.Active || __instance.m_camera == null)
+        {
+            return true;
+        }
+
+        // Written only when it differs from 0.05.
+        if (__instance.m_camera.nearClipPlane != 0.05f)
+        {
+            __instance.m_camera.nearClipPlane = 0.05f;
+        }
+
+        return false;
+    }
+}

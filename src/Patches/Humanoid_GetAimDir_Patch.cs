@@ -1,0 +1,29 @@
+/*
+ * Redirects the local player's aim toward what the crosshair points at. It works on the result of
+ * Humanoid.GetAimDir and only acts while FirstPersonSettings.Active is true, so other characters
+ * keep the game's direction.
+ */
+using HarmonyLib;
+using BetterCamera.Core;
+using BetterCamera.FirstPerson;
+
+namespace BetterCamera.Patches
+{
+    [HarmonyPatch(typeof(Humanoid), nameof(Humanoid.GetAimDir))]
+    [Feature("Ranged aim to crosshair")]
+    internal static class Humanoid_GetAimDir_Patch
+    {
+        public const string Feature = "Ranged aim to crosshair";
+
+        [HarmonyPostfix]
+        private static void Postfix(Humanoid __instance, UnityEngine.Vector3 fromPoint, ref UnityEngine.Vector3 __result)
+        {
+            if (__instance is Player player && player == Player.m_localPlayer && FirstPersonSettings.Active)
+            {
+                // The game's own direction is passed in as the fallback, for when no target can be
+                // used.
+                __result = CrosshairAim.DirectionFrom(player, fromPoint, __result);
+            }
+        }
+    }
+}
