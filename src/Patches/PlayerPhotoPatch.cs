@@ -1,25 +1,14 @@
 /*
- * Holds two hooks. After VisEquipment.UpdateLodgroup, FirstPersonBody is told the gear may have
- * changed. Around Player.Update, Player.m_debugMode is switched off while the local player holds a
- * KeyBinding combo, so debug keys don't fire with it.
+ * Around Player.Update, Player.m_debugMode is switched off while the local player holds a
+ * KeyBinding combo, so debug keys don't fire with it. The VisEquipment.UpdateLodgroup hook lives in
+ * VisEquipment_UpdateLodgroup_Patch.cs.
  */
 using HarmonyLib;
 using BetterCamera.Core;
-using BetterCamera.FirstPerson;
 using BetterCamera.Photo;
 
 namespace BetterCamera.Patches
 {
-    [HarmonyPatch(typeof(VisEquipment), nameof(VisEquipment.UpdateLodgroup))]
-    internal static class VisEquipment_UpdateLodgroup_Patch
-    {
-        [HarmonyPostfix]
-        private static void Postfix(VisEquipment __instance)
-        {
-            FirstPersonBody.GearChanged(__instance);
-        }
-    }
-
     [HarmonyPatch(typeof(Player), nameof(Player.Update))]
     [Feature("Combos skip debug keys")]
     internal static class Player_Update_DebugKeys_Patch
