@@ -1,0 +1,226 @@
+// Stand-in for BepInEx, the plug-in loader: plug-in attributes, the base plug-in with its config
+// file and logger, config entries that really bind, clamp, save and reload, keyboard shortcuts,
+// and UnityInput, whose held and pressed keys the host sets each frame.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+namespace BepInEx
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class BepInPlugin : Attribute
+    {
+        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
+        public string GUID { get; }
+        public string Name { get; }
+        public string Version { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class BepInDependency : Attribute
+    {
+        public BepInDependency(string guid) { DependencyGUID = guid; }
+        public string DependencyGUID { get; }
+    }
+
+    public abstract class BaseUnityPlugin : MonoBehaviour
+    {
+        /// <summary>The folder the loader keeps config files in; the host sets it before loading.</summary>
+        public static string ConfigFolder { get; set; } = Path.GetTempPath();
+
+        protected BaseUnityPlugin()
+        {
+            var info = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
+            Config = new Configuration.ConfigFile(Path.Combine(ConfigFolder, info.GUID + ".cfg"));
+            Logger = new Logging.ManualLogSource(info.Name);
+        }
+
+        public Configuration.ConfigFile Config { get; }
+        protected Logging.ManualLogSource Logger { get; }
+    }
+
+    /// <summary>Keyboard state of this frame, set by the host.</summary>
+    public class UnityInput
+    {
+        public static UnityInput Current { get; } = new UnityInput();
+        public readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
+        public readonly HashSet<KeyCode> Pressed = new HashSet<KeyCode>();
+        public bool GetKey(KeyCode key) => Held.Contains(key) || Pressed.Contains(key);
+        public bool GetKeyDown(KeyCode key) => Pressed.Contains(key);
+    }
+}
+
+namespace BepInEx.Logging
+{
+    public class ManualLogSource
+    {
+        public ManualLogSource(string sourceName) { SourceName = sourceName; }
+        public string SourceName { get; }
+        public static event Action<string> Written;
+        private void Write(string level, object data) => Written?.Invoke($"[{level,-7}:{SourceName}] {data}");
+        public void LogInfo(object data) => Write("Info", data);
+        public void LogWarning(object data) => Write("Warning", data);
+        public void LogError(object data) => Write("Error", data);
+    }
+}
+
+namespace BepInEx.Configuration
+{
+    public abstract class AcceptableValueBase
+    {
+        public abstract object Clamp(object value);
+    }
+
+    public class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
+    {
+        public AcceptableValueRange(T minValue, T maxValue) { MinValue = minValue; MaxValue = maxValue; }
+        public T MinValue { get; }
+        public T MaxValue { get; }
+        public override object Clamp(object value) =>
+            MinValue.CompareTo(value) > 0 ? MinValue : MaxValue.CompareTo(value) < 0 ? MaxValue : value;
+    }
+
+    public class ConfigDescription
+    {
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+        {
+            Description = description;
+            AcceptableValues = acceptableValues;
+            Tags = tags;
+        }
+        public string Description { get; }
+        public AcceptableValueBase AcceptableValues { get; }
+        public object[] Tags { get; }
+    }
+
+    public abstract class ConfigEntryBase
+    {
+        internal ConfigEntryBase(string section, string key, ConfigDescription description)
+        {
+            Section = section;
+            Key = key;
+            Description = description;
+        }
+        public string Section { get; }
+        public string Key { get; }
+        public ConfigDescription Description { get; }
+        internal abstract string Text { get; set; }
+    }
+
+    public sealed class ConfigEntry<T> : ConfigEntryBase
+    {
+        private T _value;
+
+        internal ConfigEntry(string section, string key, T defaultValue, ConfigDescription description)
+            : base(section, key, description)
+        {
+            DefaultValue = defaultValue;
+            Value = defaultValue;
+        }
+
+        public T DefaultValue { get; }
+        public event EventHandler SettingChanged;
+
+        public T Value
+        {
+            get => _value;
+            set
+            {
+                T clamped = Description?.AcceptableValues != null ? (T)Description.AcceptableValues.Clamp(value) : value;
+                if (EqualityComparer<T>.Default.Equals(clamped, _value)) return;
+                _value = clamped;
+                SettingChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        internal override string Text
+        {
+            get => Convert.ToString(_value, CultureInfo.InvariantCulture);
+            set
+            {
+                if (typeof(T).IsEnum) Value = (T)Enum.Parse(typeof(T), value.Trim(), true);
+                else Value = (T)Convert.ChangeType(value.Trim(), typeof(T), CultureInfo.InvariantCulture);
+            }
+        }
+    }
+
+    /// <summary>A config file of "[Section]" headers and "Key = Value" lines.</summary>
+    public class ConfigFile
+    {
+        private readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
+
+        public ConfigFile(string path) { ConfigFilePath = path; }
+        public string ConfigFilePath { get; }
+
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
+            => Bind(section, key, defaultValue, new ConfigDescription(description));
+
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description = null)
+        {
+            if (_entries.FirstOrDefault(e => e.Section == section && e.Key == key) is ConfigEntry<T> existing)
+                return existing;
+            var entry = new ConfigEntry<T>(section, key, defaultValue, description);
+            _entries.Add(entry);
+            if (Read().TryGetValue((section, key), out string text)) TrySet(entry, text);
+            Save();
+            return entry;
+        }
+
+        public void Reload()
+        {
+            foreach (var pair in Read())
+            {
+                var entry = _entries.FirstOrDefault(e => e.Section == pair.Key.Item1 && e.Key == pair.Key.Item2);
+                if (entry != null) TrySet(entry, pair.Value);
+            }
+        }
+
+        public void Save()
+        {
+            var lines = new List<string>();
+            foreach (var group in _entries.GroupBy(e => e.Section))
+            {
+                lines.Add($"[{group.Key}]");
+                foreach (var entry in group) lines.Add($"{entry.Key} = {entry.Text}");
+                lines.Add("");
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(ConfigFilePath)));
+            File.WriteAllLines(ConfigFilePath, lines);
+        }
+
+        private static void TrySet(ConfigEntryBase entry, string text)
+        {
+            try { entry.Text = text; }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException) { }
+        }
+
+        private Dictionary<(string, string), string> Read()
+        {
+            var values = new Dictionary<(string, string), string>();
+            if (!File.Exists(ConfigFilePath)) return values;
+            string section = "";
+            foreach (string raw in File.ReadAllLines(ConfigFilePath))
+            {
+                string line = raw.Trim();
+                if (line.StartsWith("[") && line.EndsWith("]")) section = line.Substring(1, line.Length - 2);
+                else if (line.IndexOf('=') is int eq && eq > 0 && !line.StartsWith("#"))
+                    values[(section, line.Substring(0, eq).Trim())] = line.Substring(eq + 1).Trim();
+            }
+            return values;
+        }
+    }
+
+    public struct KeyboardShortcut
+    {
+        public KeyboardShortcut(KeyCode mainKey, params KeyCode[] modifiers)
+        {
+            MainKey = mainKey;
+            Modifiers = modifiers ?? new KeyCode[0];
+        }
+        public KeyCode MainKey { get; }
+        public IEnumerable<KeyCode> Modifiers { get; }
+    }
+}
