@@ -269,6 +269,14 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 65f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float aspect => (float)Screen.width / Screen.height;
+
+        /// <summary>Pixels from the bottom left, and the depth in front of the camera.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 p)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (p - transform.position);
+            float half = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * local.z;
+            return new Vector3((local.x / (half * aspect) + 1f) * 0.5f * Screen.width, (local.y / half + 1f) * 0.5f * Screen.height, local.z);
+        }
     }
 
     public class Light : Behaviour { }
@@ -443,7 +451,8 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Escape = 27, Space = 32,
+        None = 0, Tab = 9, Escape = 27, Space = 32,
+        Alpha1 = 49, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
         RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
