@@ -224,3 +224,15 @@ namespace BepInEx.Configuration
         public IEnumerable<KeyCode> Modifiers { get; }
     }
 }
+
+namespace HarmonyLib
+{
+    /// <summary>
+    /// The Harmony that BepInEx bundles can remove its own patches in one call; the served
+    /// Lib.Harmony does the same work through UnpatchAll with its id.
+    /// </summary>
+    public static class HarmonySelfExtensions
+    {
+        public static void UnpatchSelf(this Harmony harmony) => harmony.UnpatchAll(harmony.Id);
+    }
+}

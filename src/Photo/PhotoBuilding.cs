@@ -7,6 +7,7 @@
  * settings are read afresh on each call.
  */
 using BepInEx.Configuration;
+using BetterCamera.Core;
 using HarmonyLib;
 using UnityEngine;
 
