@@ -152,7 +152,10 @@ namespace BepInEx.Configuration
     {
         private readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
 
-        public ConfigFile(string path) { ConfigFilePath = path; }
+        /// <summary>Values in the file that no entry is bound to yet; saving keeps them.</summary>
+        private readonly Dictionary<(string, string), string> _orphans;
+
+        public ConfigFile(string path) { ConfigFilePath = path; _orphans = Read(); }
         public string ConfigFilePath { get; }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
@@ -165,6 +168,7 @@ namespace BepInEx.Configuration
             var entry = new ConfigEntry<T>(section, key, defaultValue, description);
             _entries.Add(entry);
             if (Read().TryGetValue((section, key), out string text)) TrySet(entry, text);
+            _orphans.Remove((section, key));
             Save();
             return entry;
         }
@@ -181,10 +185,12 @@ namespace BepInEx.Configuration
         public void Save()
         {
             var lines = new List<string>();
-            foreach (var group in _entries.GroupBy(e => e.Section))
+            var all = _entries.Select(e => (e.Section, e.Key, e.Text))
+                .Concat(_orphans.Select(o => (o.Key.Item1, o.Key.Item2, o.Value)));
+            foreach (var group in all.GroupBy(e => e.Item1))
             {
                 lines.Add($"[{group.Key}]");
-                foreach (var entry in group) lines.Add($"{entry.Key} = {entry.Text}");
+                foreach (var entry in group) lines.Add($"{entry.Item2} = {entry.Item3}");
                 lines.Add("");
             }
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(ConfigFilePath)));

@@ -37,6 +37,8 @@ namespace BetterCamera.Core
                 config.Bind(section, key, defaultKey, description),
                 config.Bind(section, key + " Modifier", defaultModifier,
                     "Held with the \"" + key + "\" key: None, Alt, Ctrl or Shift."));
+            // Binding the same setting again, as a reloaded plug-in does, replaces the old binding.
+            Bound.RemoveAll(b => b.KeyEntry.Section == section && b.KeyEntry.Key == key);
             Bound.Add(binding);
             return binding;
         }

@@ -1,0 +1,85 @@
+using System.Diagnostics;
+using System.IO;
+using HarmonyLib;
+using UnityEngine;
+using Xunit;
+
+public class CoreTests : WorldTest
+{
+    [Fact]
+    public void SwitchedOffFeatureStaysUnpatchedWhileOthersApply()
+    {
+        Setting("Features", "Look-down limit", false);
+        W.Frame();
+        Assert.False(Patched(AccessTools.Method(typeof(Player), nameof(Player.SetMouseLook))));
+        Assert.True(Patched(AccessTools.Method(typeof(Player), nameof(Player.AlwaysRotateCamera))));
+
+        Press(KeyCode.C);
+        Run(1, mouse: new Vector2(0f, -80f));
+        Assert.Equal(80f, W.Player.m_lookPitch, 3);
+    }
+
+    private static bool Patched(System.Reflection.MethodBase method) =>
+        Harmony.GetPatchInfo(method)?.Owners.Count > 0;
+
+    [Fact]
+    public void ModSwitchedOffPatchesNothingAndReadsNoKeys()
+    {
+        Setting("General", "Enabled", false);
+        Press(KeyCode.J);
+        Assert.False(Harmony.HasAnyPatches("norvedor.bettercamera"));
+        Assert.False(W.Camera.m_freeFly);
+    }
+
+    [Fact]
+    public void ChangedConfigFileIsReloaded()
+    {
+        W.Frame();
+        File.WriteAllText(ConfigPath, File.ReadAllText(ConfigPath).Replace("Field Of View = 65", "Field Of View = 80"));
+        var clock = Stopwatch.StartNew();
+        while (W.Camera.m_camera.fieldOfView != 80f && clock.ElapsedMilliseconds < 5000)
+        {
+            System.Threading.Thread.Sleep(20);
+            W.Frame();
+        }
+
+        Assert.Equal(80f, W.Camera.m_camera.fieldOfView);
+    }
+
+    [Fact]
+    public void ComboKeyActsOnlyWithItsModifier()
+    {
+        Setting("Keybinds", "Photo Mode Modifier", "Alt");
+        W.Frame();
+        Press(KeyCode.J);
+        Assert.False(W.Camera.m_freeFly);
+
+        W.Frame(new[] { KeyCode.J }, new[] { KeyCode.LeftAlt });
+        Assert.True(W.Camera.m_freeFly);
+        Press(KeyCode.J);
+        Assert.True(W.Camera.m_freeFly);
+    }
+
+    [Fact]
+    public void CombosSkipDebugKeys()
+    {
+        Setting("Keybinds", "Photo Mode", "Z");
+        Setting("Keybinds", "Photo Mode Modifier", "Alt");
+        W.Frame();
+        Player.m_debugMode = true;
+
+        Press(KeyCode.Z);
+        Assert.True(W.Player.m_debugFly);
+        W.Frame(new[] { KeyCode.Z }, new[] { KeyCode.LeftAlt });
+        Assert.True(W.Player.m_debugFly);
+        Assert.True(W.Camera.m_freeFly);
+        Assert.True(Player.m_debugMode);
+    }
+
+    [Fact]
+    public void TokensResolveToEnglish()
+    {
+        W.Frame();
+        Assert.Equal("Camera speed: 4.2 m/s", Localization.instance.Localize("$bettercamera_photo_speed", "4.2"));
+    }
+}
