@@ -56,6 +56,8 @@ public sealed class World
         AnimEvent = visual.gameObject.AddComponent<CharacterAnimEvent>();
         AnimEvent.m_character = Player;
         AnimEvent.m_animator = animator;
+        // A workbench out of the player's build range, so building needs the photo camera near it.
+        new GameObject("Workbench").AddComponent<CraftingStation>().transform.position = new Vector3(0f, 0f, 24f);
         Ship = new GameObject("Ship").AddComponent<Ship>();
         Ship.transform.position = new Vector3(50f, 0f, 50f);
 

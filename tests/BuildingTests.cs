@@ -7,7 +7,6 @@ public class BuildingTests : WorldTest
     private void FlyOutWithHammer()
     {
         Box(new Vector3(0f, 2.2f, 16f), new Vector3(10f, 10f, 1f), "piece");
-        new GameObject("Workbench").AddComponent<CraftingStation>().transform.position = new Vector3(0f, 0f, 25f);
         W.Frame();
         Press(KeyCode.Alpha1);
         Press(KeyCode.J);
