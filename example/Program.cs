@@ -66,6 +66,7 @@ foreach (var line in lines)
     if (!world.Player.m_visible || drawn == 0) state.Add("character hidden");
     else if (drawn < renderers.Count) state.Add($"character parts drawn {drawn} of {renderers.Count}");
     if (world.Player.InAttack()) state.Add($"swing {world.LastSwing}");
+    if (world.Hud.m_shipHudRoot.activeSelf) state.Add($"sail indicator at {world.Hud.m_shipControlsRoot.transform.position}");
     if (world.Player.m_placedPieces.Count > 0) state.Add($"pieces placed {world.Player.m_placedPieces.Count}");
     if (world.Camera.m_screenShots > 0) state.Add($"screenshots {world.Camera.m_screenShots}");
     foreach (var text in world.Chat.m_worldTexts.Where(t => t.m_gui.activeSelf))

@@ -59,7 +59,7 @@ public sealed class World
         // A workbench out of the player's build range, so building needs the photo camera near it.
         new GameObject("Workbench").AddComponent<CraftingStation>().transform.position = new Vector3(0f, 0f, 24f);
         Ship = new GameObject("Ship").AddComponent<Ship>();
-        Ship.transform.position = new Vector3(50f, 0f, 50f);
+        Ship.transform.position = new Vector3(0f, 0f, 1f);
 
         Camera = new GameObject("Main Camera").AddComponent<GameCamera>();
         Camera.m_camera = Camera.gameObject.AddComponent<UnityEngine.Camera>();
