@@ -82,4 +82,31 @@ public class CoreTests : WorldTest
         W.Frame();
         Assert.Equal("Camera speed: 4.2 m/s", Localization.instance.Localize("$bettercamera_photo_speed", "4.2"));
     }
+
+    [Fact]
+    public void LosingTheLocalPlayerLeavesPhotoMode()
+    {
+        W.Frame();
+        Press(KeyCode.J);
+        Player.m_localPlayer = null;
+        W.Frame();
+        Assert.False(W.Camera.m_freeFly);
+        Assert.Single(W.Messages.m_shown);
+    }
+
+    [Fact]
+    public void UnloadingLeavesPhotoModeRemovesPatchesAndRestoresTheBody()
+    {
+        W.Frame();
+        Press(KeyCode.C);
+        var face = W.Player.m_head.Find("Face").GetComponent<Renderer>();
+        Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly, face.shadowCastingMode);
+        W.Camera.m_distance = 4f;
+        Press(KeyCode.J);
+
+        W.Unload();
+        Assert.False(W.Camera.m_freeFly);
+        Assert.False(Harmony.HasAnyPatches("norvedor.bettercamera"));
+        Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.On, face.shadowCastingMode);
+    }
 }

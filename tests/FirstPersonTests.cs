@@ -24,6 +24,22 @@ public class FirstPersonTests : WorldTest
     }
 
     [Fact]
+    public void NewHeadGearIsHiddenOnceTheGameUpdatesTheGear()
+    {
+        W.Frame();
+        Press(KeyCode.C);
+        var hood = new GameObject("Hood");
+        hood.transform.SetParent(W.Player.m_head, false);
+        var renderer = hood.AddComponent<Renderer>();
+        W.Frame();
+        Assert.Equal(ShadowCastingMode.On, renderer.shadowCastingMode);
+
+        W.Player.m_visEquipment.UpdateLodgroup();
+        W.Frame();
+        Assert.Equal(ShadowCastingMode.ShadowsOnly, renderer.shadowCastingMode);
+    }
+
+    [Fact]
     public void NearClipIsCloseOnlyInFirstPerson()
     {
         W.Frame();
