@@ -20,7 +20,7 @@ internal static class MeleeLean
     public static void Apply(Player player, float dt)
     {
         Animator animator = player.GetComponentInChildren<Animator>();
-        Transform spine = animator != null ? animator.GetBoneTransform(HumanBodyBones.Spine) : null;
+        Transform? spine = animator != null ? animator.GetBoneTransform(HumanBodyBones.Spine) : null;
         if (spine == null)
             return;
 
