@@ -17,6 +17,7 @@ BepInEx.Logging.ManualLogSource.Written += line => System.Console.WriteLine(line
 var world = new World(folder);
 System.Console.WriteLine($"config: {world.Plugin.Config.ConfigFilePath}");
 int frame = 0, shown = 0;
+string lastHints = "";
 foreach (var line in lines)
 {
     var pressed = new List<KeyCode>();
@@ -68,12 +69,19 @@ foreach (var line in lines)
     if (world.Player.InAttack()) state.Add($"swing {world.LastSwing}");
     if (world.Hud.m_shipHudRoot.activeSelf) state.Add($"sail indicator at {world.Hud.m_shipControlsRoot.transform.position}");
     if (world.Player.m_placedPieces.Count > 0) state.Add($"pieces placed {world.Player.m_placedPieces.Count}");
+    if (InventoryGui.IsVisible()) state.Add("inventory open");
     if (world.Camera.m_screenShots > 0) state.Add($"screenshots {world.Camera.m_screenShots}");
     foreach (var text in world.Chat.m_worldTexts.Where(t => t.m_gui.activeSelf))
         state.Add($"chat \"{text.m_text}\" at {text.m_gui.transform.position}");
     System.Console.WriteLine(string.Join(" | ", state));
     foreach (var message in world.Messages.m_shown.Skip(shown)) System.Console.WriteLine("  message " + message);
     shown = world.Messages.m_shown.Count;
+    var hintRoot = world.KeyHints.transform.Find("BetterCamera_PhotoHints");
+    var hintTexts = new List<TMPro.TextMeshProUGUI>();
+    if (hintRoot != null && hintRoot.gameObject.activeSelf) hintRoot.gameObject.GetComponentsInChildren(false, hintTexts);
+    var hints = string.Join(" ", hintTexts.Select(t => t.text).Where(t => t != ""));
+    if (hints != lastHints) System.Console.WriteLine("  key hints: " + (hints == "" ? "none" : hints));
+    lastHints = hints;
 }
 
 world.Unload();
