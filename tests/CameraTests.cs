@@ -70,7 +70,7 @@ public class CameraTests : WorldTest
     }
 
     [Fact]
-    public void HeadBobZeroSmoothsTheHeadAndOneFollowsIt()
+    public void HeadBobZeroSmoothsTheHead()
     {
         W.Frame();
         Press(KeyCode.C);
