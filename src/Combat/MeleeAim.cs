@@ -11,9 +11,6 @@ namespace BetterCamera.Combat;
 
 internal static class MeleeAim
 {
-    /// <summary>How far the crosshair target is looked for, in metres.</summary>
-    private const float Reach = 10f;
-
     private static ConfigEntry<float> _maxUp = null!;
     private static ConfigEntry<float> _maxDown = null!;
 
@@ -28,9 +25,11 @@ internal static class MeleeAim
     }
 
     /// <summary>Degrees above level the view aims, held within the limits.</summary>
-    public static float Pitch(Player player, Vector3 from)
+    public static float Pitch(Player player, Vector3 from) =>
+        ClampedPitch(CrosshairAim.DirectionFrom(player, from, player.m_lookDir));
+
+    private static float ClampedPitch(Vector3 aim)
     {
-        Vector3 aim = CrosshairAim.DirectionFrom(player, from, player.m_lookDir);
         float pitch = Mathf.Asin(Mathf.Clamp(aim.normalized.y, -1f, 1f)) * Mathf.Rad2Deg;
         return Mathf.Clamp(pitch, -_maxDown.Value, _maxUp.Value);
     }
@@ -46,6 +45,6 @@ internal static class MeleeAim
         if (flat.sqrMagnitude < 0.0001f)
             flat = new Vector3(attackDir.x, 0f, attackDir.z);
         float yaw = Mathf.Atan2(flat.x, flat.z) * Mathf.Rad2Deg;
-        return Quaternion.Euler(-Pitch(player, from), yaw, 0f) * Vector3.forward;
+        return Quaternion.Euler(-ClampedPitch(aim), yaw, 0f) * Vector3.forward;
     }
 }

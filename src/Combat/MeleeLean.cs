@@ -19,7 +19,7 @@ internal static class MeleeLean
 
     public static void Apply(Player player, float dt)
     {
-        Animator animator = player.GetComponentInChildren<Animator>();
+        Animator? animator = player.m_visual != null ? player.m_visual.GetComponent<Animator>() : null;
         Transform? spine = animator != null ? animator.GetBoneTransform(HumanBodyBones.Spine) : null;
         if (spine == null)
             return;

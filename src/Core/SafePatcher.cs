@@ -33,11 +33,11 @@ namespace BetterCamera.Core
 
             var patches = Assembly.GetExecutingAssembly().GetTypes()
                 .Where(type => type.GetCustomAttributes(typeof(HarmonyPatch), false).Length > 0)
+                .Select(type => (type, feature: type.GetCustomAttribute<FeatureAttribute>()))
                 .ToList();
 
-            foreach (var type in patches)
+            foreach (var (_, feature) in patches)
             {
-                var feature = type.GetCustomAttribute<FeatureAttribute>();
                 if (feature != null && !Features.ContainsKey(feature.Name))
                 {
                     Features[feature.Name] = config.Bind("Features", feature.Name, true,
@@ -51,9 +51,8 @@ namespace BetterCamera.Core
                 return;
             }
 
-            foreach (var type in patches)
+            foreach (var (type, feature) in patches)
             {
-                var feature = type.GetCustomAttribute<FeatureAttribute>();
                 if (feature != null && !IsOn(feature.Name))
                     continue;
 
