@@ -167,8 +167,7 @@ namespace BepInEx.Configuration
                 return existing;
             var entry = new ConfigEntry<T>(section, key, defaultValue, description);
             _entries.Add(entry);
-            if (Read().TryGetValue((section, key), out string text)) TrySet(entry, text);
-            _orphans.Remove((section, key));
+            if (_orphans.Remove((section, key), out string text)) TrySet(entry, text);
             Save();
             return entry;
         }
