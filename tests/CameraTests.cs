@@ -40,10 +40,27 @@ public class CameraTests : WorldTest
         Run(1, new[] { KeyCode.LeftAlt }, scroll: 1f);
         Assert.Equal(4f, W.Camera.m_distance);
         Assert.Equal(65f / 1.1f, W.Camera.m_camera.fieldOfView, 3);
+        Assert.Equal(65f / 1.1f, W.Camera.m_skyCamera.fieldOfView, 3);
 
         Run(1, scroll: 1f);
         Assert.Equal(3f, W.Camera.m_distance);
         Assert.Equal(65f / 1.1f, W.Camera.m_camera.fieldOfView, 3);
+    }
+
+    [Fact]
+    public void SwitchedOffShipViewAndAltScrollAreLeftToTheGame()
+    {
+        Setting("Features", "Ship view", false);
+        Setting("Features", "Alt+scroll doesn't zoom", false);
+        W.Player.m_standingOnShip = W.Ship;
+        W.Frame();
+        Press(KeyCode.C);
+        Assert.Equal(0f, W.Camera.m_distance);
+
+        Press(KeyCode.C);
+        Run(1, new[] { KeyCode.LeftAlt }, scroll: 1f);
+        Assert.Equal(3f, W.Camera.m_distance);
+        Assert.Equal(65f, W.Camera.m_camera.fieldOfView);
     }
 
     [Fact]

@@ -8,6 +8,7 @@
 using BepInEx.Configuration;
 using BetterCamera.Core;
 using BetterCamera.FirstPerson;
+using BetterCamera.Patches;
 using BetterCamera.Photo;
 using UnityEngine;
 
@@ -70,7 +71,8 @@ internal static class CameraController
 
     /// <summary>Alt is held, so the wheel belongs to the field of view this frame.</summary>
     public static bool FovScrollActive(Player? player) =>
-        !_readingScroll && player != null && player == Player.m_localPlayer && !PhotoMode.Active && !Blocked()
+        !_readingScroll && SafePatcher.IsOn(ZInput_GetMouseScrollWheel_Patch.Feature)
+        && player != null && player == Player.m_localPlayer && !PhotoMode.Active && !Blocked()
         && (ZInput.GetKey(KeyCode.LeftAlt, true) || ZInput.GetKey(KeyCode.RightAlt, true));
 
     public static void UpdateInput(Player player)
@@ -101,7 +103,7 @@ internal static class CameraController
             camera.m_distance = _thirdPersonDistance > 0f ? _thirdPersonDistance : camera.m_maxDistance / 2f;
             _vehicleView = false;
         }
-        else if (!_vehicleView && Vehicle(player) != null)
+        else if (!_vehicleView && SafePatcher.IsOn("Ship view") && Vehicle(player) != null)
         {
             _vehicleView = true;
         }
@@ -126,7 +128,7 @@ internal static class CameraController
     {
         // Photo mode owns the field of view while it flies; leaving it returns to this one.
         if (!camera.m_freeFly && camera.m_camera != null)
-            camera.m_camera.fieldOfView = GameplayFov;
+            camera.m_camera.fieldOfView = camera.m_skyCamera.fieldOfView = GameplayFov;
     }
 
     public static Vector3 Pivot(Player player, Vector3 eyePivot)
