@@ -63,7 +63,6 @@ namespace BepInEx.Logging
         private void Write(string level, object data) => Written?.Invoke($"[{level,-7}:{SourceName}] {data}");
         public void LogInfo(object data) => Write("Info", data);
         public void LogWarning(object data) => Write("Warning", data);
-        public void LogError(object data) => Write("Error", data);
     }
 }
 
@@ -113,17 +112,16 @@ namespace BepInEx.Configuration
     public sealed class ConfigEntry<T> : ConfigEntryBase
     {
         private T _value;
+        private readonly ConfigFile _file;
 
-        internal ConfigEntry(string section, string key, T defaultValue, ConfigDescription description)
+        internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue, ConfigDescription description)
             : base(section, key, description)
         {
-            DefaultValue = defaultValue;
             Value = defaultValue;
+            _file = file;
         }
 
-        public T DefaultValue { get; }
-        public event EventHandler SettingChanged;
-
+        /// <summary>Setting a new value saves the file, as the loader does.</summary>
         public T Value
         {
             get => _value;
@@ -132,7 +130,7 @@ namespace BepInEx.Configuration
                 T clamped = Description?.AcceptableValues != null ? (T)Description.AcceptableValues.Clamp(value) : value;
                 if (EqualityComparer<T>.Default.Equals(clamped, _value)) return;
                 _value = clamped;
-                SettingChanged?.Invoke(this, EventArgs.Empty);
+                _file?.Changed();
             }
         }
 
@@ -155,6 +153,9 @@ namespace BepInEx.Configuration
         /// <summary>Values in the file that no entry is bound to yet; saving keeps them.</summary>
         private readonly Dictionary<(string, string), string> _orphans;
 
+        /// <summary>Values read from the file are being set; they need no save.</summary>
+        private bool _reading;
+
         public ConfigFile(string path) { ConfigFilePath = path; _orphans = Read(); }
         public string ConfigFilePath { get; }
 
@@ -165,7 +166,7 @@ namespace BepInEx.Configuration
         {
             if (_entries.FirstOrDefault(e => e.Section == section && e.Key == key) is ConfigEntry<T> existing)
                 return existing;
-            var entry = new ConfigEntry<T>(section, key, defaultValue, description);
+            var entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
             _entries.Add(entry);
             if (_orphans.Remove((section, key), out string text)) TrySet(entry, text);
             Save();
@@ -196,10 +197,17 @@ namespace BepInEx.Configuration
             File.WriteAllLines(ConfigFilePath, lines);
         }
 
-        private static void TrySet(ConfigEntryBase entry, string text)
+        internal void Changed()
         {
+            if (!_reading) Save();
+        }
+
+        private void TrySet(ConfigEntryBase entry, string text)
+        {
+            _reading = true;
             try { entry.Text = text; }
             catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException) { }
+            finally { _reading = false; }
         }
 
         private Dictionary<(string, string), string> Read()

@@ -33,10 +33,7 @@ public class ItemDrop : MonoBehaviour
     }
 }
 
-public interface IDoodadController
-{
-    Component GetControlledComponent();
-}
+public interface IDoodadController { }
 
 public class Ship : MonoBehaviour { }
 
@@ -44,7 +41,6 @@ public class Sadle : MonoBehaviour, IDoodadController
 {
     public Character m_character;
     public Character GetCharacter() => m_character;
-    public Component GetControlledComponent() => m_character;
 }
 
 public class Container : MonoBehaviour { }

@@ -145,7 +145,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject != null ? gameObject.name : base.name; set => base.name = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
 
         internal override Object Clone(GameObject owner)
         {
@@ -202,15 +201,10 @@ namespace UnityEngine
 
         public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
         public int childCount => Children.Count;
         public Transform GetChild(int index) => Children[index];
 
@@ -385,7 +379,6 @@ namespace UnityEngine
     public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
     public enum SkinQuality { Auto, Bone1, Bone2, Bone4 }
 
-    public class MeshRenderer : Renderer { }
 
     public class SkinnedMeshRenderer : Renderer
     {
@@ -414,15 +407,12 @@ namespace UnityEngine
     public static class Time
     {
         public static int frameCount { get; private set; }
-        public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float deltaTime { get; set; } = 1f / 60f;
-        public static float unscaledDeltaTime => deltaTime;
 
         public static void Step()
         {
             frameCount++;
-            time += deltaTime;
             unscaledTime += deltaTime;
         }
     }

@@ -15,7 +15,7 @@ public class CombatTests : WorldTest
     public void MeleeAttackFollowsTheViewUpToTheLimit()
     {
         SwingLookingUp();
-        Assert.Equal(Mathf.Sin(45f * Mathf.Deg2Rad), W.LastSwing.y, 3);
+        Assert.Equal(System.Math.Sin(System.Math.PI / 4), W.LastSwing.y, 3);
         Assert.True(W.LastSwing.z > 0f);
     }
 

@@ -32,10 +32,14 @@ public class CoreTests : WorldTest
     }
 
     [Fact]
-    public void ChangedConfigFileIsReloaded()
+    public void SettingSetInGameIsSavedAndTheChangedFileReloaded()
     {
         W.Frame();
-        File.WriteAllText(ConfigPath, File.ReadAllText(ConfigPath).Replace("Field Of View = 65", "Field Of View = 80"));
+        Run(1, new[] { KeyCode.LeftAlt }, scroll: 1f);
+        string saved = "Field Of View = " + (65f / 1.1f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+        Assert.Contains(saved, File.ReadAllText(ConfigPath));
+
+        File.WriteAllText(ConfigPath, File.ReadAllText(ConfigPath).Replace(saved, "Field Of View = 80"));
         var clock = Stopwatch.StartNew();
         while (W.Camera.m_camera.fieldOfView != 80f && clock.ElapsedMilliseconds < 5000)
         {
