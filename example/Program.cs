@@ -1,7 +1,9 @@
 // Starts the plug-in through the game's part. Each argument is one frame, or the name of a script
 // file with one frame per line. A frame lists keys pressed this frame (J), keys held (~W),
 // mouse=x,y, scroll=v, a repeat count (*30), and game events: hit=10, say=text, ship (step on or
-// off the ship's helm). Lines starting with # are skipped. Prints what the user would see.
+// off the ship's helm), debug (the game's debug mode on). Lines starting with # are skipped; lines
+// "[Section] Key = Value" are written to the config file before the plug-in loads. Prints what the
+// user would see.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,10 +15,15 @@ var lines = args.SelectMany(a => File.Exists(a) ? File.ReadAllLines(a) : new[] {
     .Where(l => !l.TrimStart().StartsWith("#")).ToList();
 var folder = Environment.GetEnvironmentVariable("BETTERCAMERA_CONFIG")
              ?? Path.Combine(Path.GetTempPath(), "bettercamera-example-" + Guid.NewGuid().ToString("N"));
+Directory.CreateDirectory(folder);
+foreach (var setting in lines.Where(l => l.StartsWith("[")))
+    File.AppendAllText(Path.Combine(folder, BetterCamera.BetterCameraPlugin.PluginGUID + ".cfg"),
+        setting.Substring(0, setting.IndexOf(']') + 1) + "\n" + setting.Substring(setting.IndexOf(']') + 1).Trim() + "\n");
+lines.RemoveAll(l => l.StartsWith("["));
 BepInEx.Logging.ManualLogSource.Written += line => System.Console.WriteLine(line);
 var world = new World(folder);
 System.Console.WriteLine($"config: {world.Plugin.Config.ConfigFilePath}");
-int frame = 0, shown = 0;
+int frame = 0, shown = 0, arrows = 0;
 string lastHints = "";
 foreach (var line in lines)
 {
@@ -38,6 +45,7 @@ foreach (var line in lines)
         else if (token.StartsWith("scroll=")) scroll = float.Parse(value, CultureInfo.InvariantCulture);
         else if (token.StartsWith("hit=")) world.Player.ApplyDamage(new HitData { m_damage = float.Parse(value, CultureInfo.InvariantCulture) }, true, true);
         else if (token.StartsWith("say=")) world.Chat.Say(world.Player, value);
+        else if (token == "debug") Player.m_debugMode = true;
         else if (token == "ship")
         {
             bool on = world.Player.GetStandingOnShip() == null;
@@ -67,6 +75,13 @@ foreach (var line in lines)
     if (!world.Player.m_visible || drawn == 0) state.Add("character hidden");
     else if (drawn < renderers.Count) state.Add($"character parts drawn {drawn} of {renderers.Count}");
     if (world.Player.InAttack()) state.Add($"swing {world.LastSwing}");
+    float lean = Mathf.DeltaAngle(0f, world.Spine.localRotation.eulerAngles.x);
+    if (Mathf.Abs(lean) >= 0.05f) state.Add($"spine pitch {lean:F1}");
+    float body = world.Player.transform.eulerAngles.y;
+    if (Mathf.Abs(Mathf.DeltaAngle(body, world.Player.m_lookYaw.eulerAngles.y)) >= 0.5f) state.Add($"body facing {body:F0}");
+    state.AddRange(world.Arrows.Skip(arrows).Select(arrow => $"arrow {arrow}"));
+    arrows = world.Arrows.Count;
+    if (world.Player.m_debugFly) state.Add("debug fly");
     if (world.Hud.m_shipHudRoot.activeSelf) state.Add($"sail indicator at {world.Hud.m_shipControlsRoot.transform.position}");
     if (world.Player.m_placedPieces.Count > 0) state.Add($"pieces placed {world.Player.m_placedPieces.Count}");
     if (InventoryGui.IsVisible()) state.Add("inventory open");

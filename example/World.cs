@@ -29,7 +29,10 @@ public sealed class World
     public BetterCameraPlugin Plugin { get; private set; }
     /// <summary>The direction of the last melee swing the game started.</summary>
     public Vector3 LastSwing { get; private set; }
+    /// <summary>The directions of the arrows the bow has loosed.</summary>
+    public readonly List<Vector3> Arrows = new List<Vector3>();
     private float _attackLeft;
+    private bool _drawing;
 
     public World(string configFolder)
     {
@@ -151,9 +154,16 @@ public sealed class World
         else if (slot == 4) Player.UnequipItem(Player.GetRightItem());
     }
 
-    /// <summary>The game's melee: the attack button swings a held sword for half a second.</summary>
+    /// <summary>
+    /// The game's attacks: letting go of the attack button with the bow drawn looses an arrow from
+    /// the bow in the left hand; the attack button swings a held sword for half a second.
+    /// </summary>
     private void Attack(float dt)
     {
+        bool drawing = Player.IsDrawingBow();
+        if (_drawing && !drawing && Player.TakeInput())
+            Arrows.Add(Player.GetAimDir(Player.transform.position + Player.transform.rotation * new Vector3(-0.3f, 1.4f, 0.4f)));
+        _drawing = drawing;
         _attackLeft -= dt;
         if (_attackLeft <= 0f) Player.m_inAttack = false;
         if (!ZInput.GetButtonDown("Attack") || !Player.TakeInput() || Player.GetRightItem() != Sword || Player.InAttack())

@@ -169,6 +169,11 @@ public class Player : Humanoid
         m_moveDir = m_lookYaw * move.normalized;
         m_attackHeld = ZInput.GetButton("Attack");
         SetMouseLook(ZInput.GetMouseDelta() * PlayerController.m_mouseSens);
+        if (AlwaysRotateCamera())
+        {
+            transform.rotation = m_lookYaw;
+            UpdateEyeRotation();
+        }
         for (int b = 1; b <= 8; b++)
             if (ZInput.GetButtonDown("Hotbar" + b)) UseHotbarItem(b);
 

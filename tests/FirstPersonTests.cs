@@ -97,24 +97,30 @@ public class FirstPersonTests : WorldTest
         W.Frame();
         Press(KeyCode.C);
         Run(1, mouse: new Vector2(30f, 0f));
-        Assert.False(W.Player.AlwaysRotateCamera());
+        Assert.Equal(0f, W.Player.transform.eulerAngles.y, 2);
         Run(1, mouse: new Vector2(40f, 0f));
-        Assert.True(W.Player.AlwaysRotateCamera());
-        Run(1, mouse: new Vector2(-70f, 0f));
+        Assert.Equal(70f, W.Player.transform.eulerAngles.y, 2);
+        Run(1, mouse: new Vector2(-20f, 0f));
         Run(1, new[] { KeyCode.W });
-        Assert.True(W.Player.AlwaysRotateCamera());
+        Assert.Equal(50f, W.Player.transform.eulerAngles.y, 2);
     }
 
     [Fact]
-    public void RangedAimGoesToWhatTheCrosshairHits()
+    public void ArrowFliesToWhatTheCrosshairHits()
     {
         Box(new Vector3(0f, 1.9f, 10f), new Vector3(4f, 4f, 1f));
         W.Frame();
-        var from = new Vector3(0.5f, 1.5f, 0f);
-        Near(Vector3.forward, W.Player.GetAimDir(from));
+        Press(KeyCode.Alpha2);
+        Run(1, new[] { KeyCode.Mouse0 });
+        W.Frame();
+        Near(Vector3.forward, W.Arrows[0]);
 
         Press(KeyCode.C);
-        Near((new Vector3(0f, 1.9f, 9.5f) - from).normalized, W.Player.GetAimDir(from), 0.001f);
+        Run(1, new[] { KeyCode.Mouse0 });
+        var camera = W.Camera.transform.position;
+        W.Frame();
+        var bow = new Vector3(-0.3f, 1.4f, 0.4f);
+        Near((new Vector3(camera.x, camera.y, 9.5f) - bow).normalized, W.Arrows[1], 0.001f);
     }
 
     [Fact]
