@@ -55,9 +55,13 @@ public class BetterCameraPlugin : BaseUnityPlugin
 
     private void Update()
     {
-        // While SafePatcher reports the mod as off, no per-frame input is handled at all.
+        // While SafePatcher reports the mod as off, no per-frame input is handled at all, so photo
+        // mode is left rather than kept with no key to leave it.
         if (!SafePatcher.ModEnabled)
+        {
+            PhotoMode.Exit(Player.m_localPlayer, null);
             return;
+        }
         Player player = Player.m_localPlayer;
         if (player == null)
         {

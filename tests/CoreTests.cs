@@ -32,6 +32,22 @@ public class CoreTests : WorldTest
     }
 
     [Fact]
+    public void ModSwitchedOffInTheFileLeavesPhotoMode()
+    {
+        W.Frame();
+        Press(KeyCode.J);
+        File.WriteAllText(ConfigPath, File.ReadAllText(ConfigPath).Replace("Enabled = True\n\n[Features]", "Enabled = False\n\n[Features]"));
+        var clock = Stopwatch.StartNew();
+        while (W.Camera.m_freeFly && clock.ElapsedMilliseconds < 5000)
+        {
+            System.Threading.Thread.Sleep(20);
+            W.Frame();
+        }
+
+        Assert.False(W.Camera.m_freeFly);
+    }
+
+    [Fact]
     public void SettingSetInGameIsSavedAndTheChangedFileReloaded()
     {
         W.Frame();

@@ -94,6 +94,17 @@ public class PhotoTests : WorldTest
         Assert.False(W.Hud.m_userHidden);
         Assert.Equal(Vector3.one, W.Hud.m_healthPanel.localScale);
         Assert.Equal(Vector3.one, W.Minimap.m_smallRoot.transform.localScale);
+
+        // Free fly switched off elsewhere ends photo mode with the same restore.
+        Press(KeyCode.J);
+        Press(KeyCode.U);
+        Press(KeyCode.H);
+        Assert.False(W.Player.m_visual.GetComponentsInChildrenList()[0].enabled);
+        W.Camera.m_freeFly = false;
+        W.Frame();
+        Assert.False(W.Hud.m_userHidden);
+        Assert.Equal(Vector3.one, W.Hud.m_healthPanel.localScale);
+        Assert.All(W.Player.m_visual.GetComponentsInChildrenList(), r => Assert.True(r.enabled));
     }
 
     [Fact]

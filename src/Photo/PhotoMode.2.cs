@@ -97,10 +97,10 @@ internal static class PhotoMode
     {
         get
         {
-            // Clears the flag here without running the restore that Exit does.
+            // Leaves through Exit, so the HUD and the character are put back.
             if (_active && (GameCamera.instance == null || !GameCamera.instance.m_freeFly))
             {
-                _active = false;
+                Exit(null, null);
             }
 
             return _active;

@@ -158,9 +158,9 @@ internal static class PhotoMode
     private static string ButtonQueryName => ButtonName + "!norvedor.bettercamera";
 
     /// <summary>
-    /// Clears the flag when the game's free fly has been switched off elsewhere or the camera is
-    /// gone, except while PhotoBuilding has suspended free fly, so any read of Active can end photo
-    /// mode.
+    /// Leaves photo mode through Exit, putting back the HUD and the character, when the game's free
+    /// fly has been switched off elsewhere or the camera is gone, except while PhotoBuilding has
+    /// suspended free fly, so any read of Active can end photo mode.
     /// </summary>
     public static bool Active
     {
@@ -169,7 +169,7 @@ internal static class PhotoMode
             if (_active && !PhotoBuilding.FreeFlySuspended &&
                 (GameCamera.instance == null || !GameCamera.instance.m_freeFly))
             {
-                _active = false;
+                Exit(null, null);
             }
 
             return _active;
