@@ -37,14 +37,19 @@ public class CoreTests : WorldTest
         W.Frame();
         Press(KeyCode.J);
         File.WriteAllText(ConfigPath, File.ReadAllText(ConfigPath).Replace("Enabled = True\n\n[Features]", "Enabled = False\n\n[Features]"));
+        FramesUntilReloaded(() => !W.Camera.m_freeFly);
+        Assert.False(W.Camera.m_freeFly);
+    }
+
+    /// <summary>Runs frames until the reloaded file shows, or five seconds pass.</summary>
+    private void FramesUntilReloaded(System.Func<bool> reloaded)
+    {
         var clock = Stopwatch.StartNew();
-        while (W.Camera.m_freeFly && clock.ElapsedMilliseconds < 5000)
+        while (!reloaded() && clock.ElapsedMilliseconds < 5000)
         {
             System.Threading.Thread.Sleep(20);
             W.Frame();
         }
-
-        Assert.False(W.Camera.m_freeFly);
     }
 
     [Fact]
@@ -56,13 +61,7 @@ public class CoreTests : WorldTest
         Assert.Contains(saved, File.ReadAllText(ConfigPath));
 
         File.WriteAllText(ConfigPath, File.ReadAllText(ConfigPath).Replace(saved, "Field Of View = 80"));
-        var clock = Stopwatch.StartNew();
-        while (W.Camera.m_camera.fieldOfView != 80f && clock.ElapsedMilliseconds < 5000)
-        {
-            System.Threading.Thread.Sleep(20);
-            W.Frame();
-        }
-
+        FramesUntilReloaded(() => W.Camera.m_camera.fieldOfView == 80f);
         Assert.Equal(80f, W.Camera.m_camera.fieldOfView);
     }
 
