@@ -11,7 +11,7 @@ namespace BetterCamera.Patches;
 
 /// <summary>Lets photo mode building move the point that build station range is measured from.</summary>
 [HarmonyPatch(typeof(CraftingStation), nameof(CraftingStation.HaveBuildStationInRange))]
-[Feature("Building in photo mode")]
+[Feature(PhotoBuilding.Feature)]
 internal static class CraftingStation_HaveBuildStationInRange_Patch
 {
     [HarmonyPrefix]

@@ -10,7 +10,7 @@ namespace BetterCamera.Patches;
 
 /// <summary>Holds a close near clip plane in first person, in place of the game's own near clipping.</summary>
 [HarmonyPatch(typeof(GameCamera), nameof(GameCamera.UpdateNearClipping))]
-[Feature("Close clipping plane")]
+[Feature(Feature)]
 internal static class GameCamera_UpdateNearClipping_Patch
 {
     public const string Feature = "Close clipping plane";

@@ -10,7 +10,7 @@ namespace BetterCamera.Patches;
 
 /// <summary>Equips nothing when a build tool is asked for while building is off.</summary>
 [HarmonyPatch(typeof(Humanoid), nameof(Humanoid.EquipItem))]
-[BetterCamera.Core.Feature("No build tools when building is off")]
+[Feature(PhotoBuilding.BlockFeature)]
 internal static class Humanoid_EquipItem_Patch
 {
     private static bool Prefix(Humanoid __instance, ItemDrop.ItemData item, ref bool __result)

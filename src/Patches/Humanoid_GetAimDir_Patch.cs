@@ -10,7 +10,7 @@ using BetterCamera.FirstPerson;
 namespace BetterCamera.Patches
 {
     [HarmonyPatch(typeof(Humanoid), nameof(Humanoid.GetAimDir))]
-    [Feature("Ranged aim to crosshair")]
+    [Feature(Feature)]
     internal static class Humanoid_GetAimDir_Patch
     {
         public const string Feature = "Ranged aim to crosshair";

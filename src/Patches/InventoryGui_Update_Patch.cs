@@ -9,7 +9,7 @@ using BetterCamera.Photo;
 namespace BetterCamera.Patches
 {
     [HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.Update))]
-    [Feature("Photo mode")]
+    [Feature(PhotoMode.Feature)]
     internal static class InventoryGui_Update_Patch
     {
         [HarmonyPostfix]

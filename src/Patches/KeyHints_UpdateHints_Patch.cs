@@ -9,7 +9,7 @@ using BetterCamera.Photo;
 namespace BetterCamera.Patches
 {
     [HarmonyPatch(typeof(KeyHints), nameof(KeyHints.UpdateHints))]
-    [Feature("Photo mode")]
+    [Feature(PhotoMode.Feature)]
     internal static class KeyHints_UpdateHints_Patch
     {
         [HarmonyPostfix]

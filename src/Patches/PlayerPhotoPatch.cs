@@ -10,7 +10,7 @@ using BetterCamera.Photo;
 namespace BetterCamera.Patches
 {
     [HarmonyPatch(typeof(Player), nameof(Player.Update))]
-    [Feature("Combos skip debug keys")]
+    [Feature(Feature)]
     internal static class Player_Update_DebugKeys_Patch
     {
         public const string Feature = "Combos skip debug keys";

@@ -10,7 +10,7 @@ using BetterCamera.FirstPerson;
 namespace BetterCamera.Patches
 {
     [HarmonyPatch(typeof(Player), nameof(Player.AlwaysRotateCamera))]
-    [Feature("Body turns with view")]
+    [Feature(Feature)]
     internal static class Player_AlwaysRotateCamera_Patch
     {
         public const string Feature = "Body turns with view";

@@ -17,7 +17,7 @@ using BetterCamera.Photo;
 namespace BetterCamera.Patches
 {
     [HarmonyPatch]
-    [Feature("Building in photo mode")]
+    [Feature(PhotoBuilding.Feature)]
     internal static class Player_BuildReach_Patch
     {
         private static readonly FieldInfo EyeField = AccessTools.Field(typeof(Character), "m_eye");

@@ -11,7 +11,7 @@ using BetterCamera.FirstPerson;
 namespace BetterCamera.Patches
 {
     [HarmonyPatch(typeof(Player), nameof(Player.SetMouseLook))]
-    [Feature("Look-down limit")]
+    [Feature(Feature)]
     internal static class Player_SetMouseLook_Patch
     {
         public const string Feature = "Look-down limit";

@@ -9,7 +9,7 @@ using BetterCamera.Photo;
 namespace BetterCamera.Patches
 {
     [HarmonyPatch(typeof(Player), nameof(Player.TakeInput))]
-    [Feature("Building in photo mode")]
+    [Feature(PhotoBuilding.Feature)]
     internal static class Player_TakeInput_Patch
     {
         [HarmonyPrefix]

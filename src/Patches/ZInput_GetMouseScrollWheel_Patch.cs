@@ -11,7 +11,7 @@ using BetterCamera.Photo;
 namespace BetterCamera.Patches
 {
     [HarmonyPatch(typeof(ZInput), nameof(ZInput.GetMouseScrollWheel))]
-    [Feature("Alt+scroll doesn't zoom")]
+    [Feature(Feature)]
     internal static class ZInput_GetMouseScrollWheel_Patch
     {
         public const string Feature = "Alt+scroll doesn't zoom";
