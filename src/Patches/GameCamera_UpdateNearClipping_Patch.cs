@@ -1,6 +1,7 @@
 /*
  * Replaces the game's near clipping while first person is active: the near clip plane is pinned at
- * 0.05 and the game's method is skipped. Without first person or a camera, the game's method runs.
+ * FirstPersonSettings.NearClip and the game's method is skipped. Without first person or a camera,
+ * the game's method runs.
  */
 using BetterCamera.Core;
 using BetterCamera.FirstPerson;
@@ -23,10 +24,10 @@ internal static class GameCamera_UpdateNearClipping_Patch
             return true;
         }
 
-        // Written only when it differs from 0.05.
-        if (__instance.m_camera.nearClipPlane != 0.05f)
+        // Written only when it differs from NearClip.
+        if (__instance.m_camera.nearClipPlane != FirstPersonSettings.NearClip)
         {
-            __instance.m_camera.nearClipPlane = 0.05f;
+            __instance.m_camera.nearClipPlane = FirstPersonSettings.NearClip;
         }
 
         return false;

@@ -155,7 +155,7 @@ internal static class PhotoMode
     private static int _solidMask;
 
     /// <summary>The name the game's input knows the controls menu entry by.</summary>
-    private static string ButtonQueryName => ButtonName + "!norvedor.bettercamera";
+    private static string ButtonQueryName => ButtonName + "!" + BetterCameraPlugin.PluginGUID;
 
     /// <summary>
     /// Leaves photo mode through Exit, putting back the HUD and the character, when the game's free
@@ -203,7 +203,7 @@ internal static class PhotoMode
             "Turns photo mode on and off: a free camera for taking pictures while your character " +
             "stands still. Rebindable from the in-game controls menu.");
 
-        InputManager.Instance.AddButton("norvedor.bettercamera", new ButtonConfig
+        InputManager.Instance.AddButton(BetterCameraPlugin.PluginGUID, new ButtonConfig
         {
             Name = ButtonName,
             Config = ToggleKey.KeyEntry
