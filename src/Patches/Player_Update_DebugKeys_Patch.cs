@@ -1,11 +1,9 @@
 /*
  * Around Player.Update, Player.m_debugMode is switched off while the local player holds a
- * KeyBinding combo, so debug keys don't fire with it. The VisEquipment.UpdateLodgroup hook lives in
- * VisEquipment_UpdateLodgroup_Patch.cs.
+ * KeyBinding combo, so debug keys don't fire with it.
  */
 using HarmonyLib;
 using BetterCamera.Core;
-using BetterCamera.Photo;
 
 namespace BetterCamera.Patches
 {
