@@ -5,7 +5,6 @@
  * removes its patches and restores the first-person body.
  */
 using BepInEx;
-using BepInEx.Configuration;
 using HarmonyLib;
 using Jotunn.Utils;
 using BetterCamera.Camera;

@@ -5,7 +5,6 @@
 using BetterCamera.Core;
 using BetterCamera.Photo;
 using HarmonyLib;
-using UnityEngine;
 
 namespace BetterCamera.Patches;
 

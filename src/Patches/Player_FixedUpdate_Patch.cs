@@ -3,7 +3,6 @@
  * FirstPersonSettings.Active is true, so the body keeps rendering in first person.
  */
 using HarmonyLib;
-using BetterCamera.Core;
 using BetterCamera.FirstPerson;
 
 namespace BetterCamera.Patches

@@ -8,7 +8,6 @@
  */
 using BepInEx.Configuration;
 using BetterCamera.Core;
-using HarmonyLib;
 using UnityEngine;
 
 namespace BetterCamera.Photo;

@@ -4,7 +4,6 @@
  * must keep being called to cover renderers that appear later.
  */
 using System.Collections.Generic;
-using HarmonyLib;
 using UnityEngine;
 
 namespace BetterCamera.Photo;

@@ -3,7 +3,6 @@
  * scaling them to zero. Restore later gives each part the scale remembered in Hidden.
  */
 using System.Collections.Generic;
-using HarmonyLib;
 using UnityEngine;
 
 namespace BetterCamera.Photo;

@@ -5,7 +5,6 @@
  * zoomed in to a distance of zero or less.
  */
 using BepInEx.Configuration;
-using HarmonyLib;
 using UnityEngine;
 
 namespace BetterCamera.UI;
