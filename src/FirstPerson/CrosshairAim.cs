@@ -6,7 +6,7 @@
  * DirectionFrom uses the caller's fallback only when there is no camera or the target lies within
  * 0.1 units of the start point.
  */
-using BetterCamera.Core;
+using UnityEngine;
 
 namespace BetterCamera.FirstPerson
 {
@@ -17,11 +17,11 @@ namespace BetterCamera.FirstPerson
         /// This buffer is shared by every call and holds at most 32 hits. RaycastNonAlloc returns
         /// hits in no set order, so the loop below searches for the nearest one.
         /// </summary>
-        private static readonly UnityEngine.RaycastHit[] Hits = new UnityEngine.RaycastHit[32];
+        private static readonly RaycastHit[] Hits = new RaycastHit[32];
 
         private static int _mask;  // the cursor ray's mask, cached — layers don't change while playing
 
-        private static int Mask => _mask == 0 ? _mask = UnityEngine.LayerMask.GetMask(
+        private static int Mask => _mask == 0 ? _mask = LayerMask.GetMask(
             "Default",
             "static_solid",
             "Default_small",
@@ -34,33 +34,33 @@ namespace BetterCamera.FirstPerson
             "character_noenv",
             "hitbox") : _mask;
 
-        public static UnityEngine.Vector3 DirectionFrom(Player player, UnityEngine.Vector3 from, UnityEngine.Vector3 fallback)
+        public static Vector3 DirectionFrom(Player player, Vector3 from, Vector3 fallback)
         {
             return TryGetTarget(player, MaxDistance, out var target) && (target - from).sqrMagnitude > 0.01f
                 ? (target - from).normalized
                 : fallback;
         }
 
-        public static bool TryGetTarget(Player player, float maxDistance, out UnityEngine.Vector3 target)
+        public static bool TryGetTarget(Player player, float maxDistance, out Vector3 target)
         {
-            var cursorRay = Utils.GetMainCamera();
-            if (cursorRay == null)
+            var camera = Utils.GetMainCamera();
+            if (camera == null)
             {
-                target = UnityEngine.Vector3.zero;
+                target = Vector3.zero;
                 return false;
             }
 
-            var origin = cursorRay.transform.position;
-            var direction = cursorRay.transform.forward;
+            var origin = camera.transform.position;
+            var direction = camera.transform.forward;
             target = origin + direction * maxDistance;
 
-            var hitCount = UnityEngine.Physics.RaycastNonAlloc(
+            var hitCount = Physics.RaycastNonAlloc(
                 origin,
                 direction,
                 Hits,
                 maxDistance,
                 Mask,
-                UnityEngine.QueryTriggerInteraction.Ignore);
+                QueryTriggerInteraction.Ignore);
 
             // best starts at the full range, so each kept hit must be closer than every earlier
             // one.
@@ -76,7 +76,7 @@ namespace BetterCamera.FirstPerson
             return true;
         }
 
-        private static bool IsOwn(Player player, UnityEngine.Collider collider)
+        private static bool IsOwn(Player player, Collider collider)
         {
             var transform = collider.transform;
             if (transform.IsChildOf(player.transform)) return true;

@@ -6,6 +6,7 @@
 using HarmonyLib;
 using BetterCamera.Core;
 using BetterCamera.FirstPerson;
+using UnityEngine;
 
 namespace BetterCamera.Patches
 {
@@ -16,7 +17,7 @@ namespace BetterCamera.Patches
         public const string Feature = "Ranged aim to crosshair";
 
         [HarmonyPostfix]
-        private static void Postfix(Humanoid __instance, UnityEngine.Vector3 fromPoint, ref UnityEngine.Vector3 __result)
+        private static void Postfix(Humanoid __instance, Vector3 fromPoint, ref Vector3 __result)
         {
             if (__instance is Player player && player == Player.m_localPlayer && FirstPersonSettings.Active)
             {

@@ -6,6 +6,7 @@
 using HarmonyLib;
 using BetterCamera.Core;
 using BetterCamera.FirstPerson;
+using UnityEngine;
 
 namespace BetterCamera.Patches
 {
@@ -27,10 +28,10 @@ namespace BetterCamera.Patches
                 return;
             }
 
-            var yaw = __instance.GetLookYaw() * UnityEngine.Vector3.forward;
+            var look = __instance.GetLookYaw() * Vector3.forward;
             // Example: with TurnAngle 45, a look 50 degrees off the body's forward returns true,
             // and one 30 degrees off keeps false.
-            __result = UnityEngine.Vector3.Angle(yaw, __instance.transform.forward) > FirstPersonSettings.TurnAngle;
+            __result = Vector3.Angle(look, __instance.transform.forward) > FirstPersonSettings.TurnAngle;
         }
     }
 }

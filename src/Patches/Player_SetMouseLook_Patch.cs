@@ -7,6 +7,7 @@
 using HarmonyLib;
 using BetterCamera.Core;
 using BetterCamera.FirstPerson;
+using UnityEngine;
 
 namespace BetterCamera.Patches
 {
@@ -33,23 +34,23 @@ namespace BetterCamera.Patches
             if (seated)
             {
                 var body = __instance.transform.rotation.eulerAngles.y;
-                var offset = UnityEngine.Mathf.DeltaAngle(body, __instance.m_lookYaw.eulerAngles.y);
+                var offset = Mathf.DeltaAngle(body, __instance.m_lookYaw.eulerAngles.y);
                 var limitYaw = FirstPersonSettings.SeatedTurnAngle;
-                if (UnityEngine.Mathf.Abs(offset) > limitYaw)
+                if (Mathf.Abs(offset) > limitYaw)
                 {
                     // Keeps the side of the turn. With SeatedTurnAngle 90, an offset of -120
                     // becomes -90, and the look yaw is rebuilt as the body yaw minus 90.
-                    offset = UnityEngine.Mathf.Sign(offset) * limitYaw;
-                    __instance.m_lookYaw = UnityEngine.Quaternion.Euler(0f, body + offset, 0f);
+                    offset = Mathf.Sign(offset) * limitYaw;
+                    __instance.m_lookYaw = Quaternion.Euler(0f, body + offset, 0f);
                     clamped = true;
                 }
 
                 // InverseLerp maps an absolute offset of 30..100 onto 0..1, clamped at both ends,
                 // and SmoothStep eases it. For example, an offset of 65 gives 0.5, so the limit
                 // sits halfway between the two seated values.
-                var sideways = UnityEngine.Mathf.SmoothStep(0f, 1f,
-                    UnityEngine.Mathf.InverseLerp(SidewaysStart, SidewaysEnd, UnityEngine.Mathf.Abs(offset)));
-                limit = UnityEngine.Mathf.Min(limit, UnityEngine.Mathf.Lerp(
+                var sideways = Mathf.SmoothStep(0f, 1f,
+                    Mathf.InverseLerp(SidewaysStart, SidewaysEnd, Mathf.Abs(offset)));
+                limit = Mathf.Min(limit, Mathf.Lerp(
                     FirstPersonSettings.SeatedMaxLookDown, FirstPersonSettings.SeatedMaxLookDownSideways, sideways));
             }
 
