@@ -230,23 +230,23 @@ internal static class PhotoKeyHints
             // Null forces the first update to set the real text.
             hint.ShownLabel = null;
 
-            var row = CreateKeyGroup(rowObject.transform, rowLayout);
+            var keyGroup = CreateKeyGroup(rowObject.transform, rowLayout);
             hint.Row = rowObject;
 
             for (var i = 0; i < hint.Keys.Length; i++)
             {
                 if (i > 0 && hint.Separator != null)
                 {
-                    AddText(separatorTemplate, row, hint.Separator);
+                    AddText(separatorTemplate, keyGroup, hint.Separator);
                 }
 
                 if (hint.Keys[i] == ScrollIcon)
                 {
-                    AddScrollIcon(mouseScrollTemplate, row);
+                    AddScrollIcon(mouseScrollTemplate, keyGroup);
                 }
                 else
                 {
-                    var keyImage = Object.Instantiate(keyTemplate.gameObject, row, false);
+                    var keyImage = Object.Instantiate(keyTemplate.gameObject, keyGroup, false);
                     keyImage.SetActive(true);
                     keyImage.GetComponentInChildren<TMPro.TextMeshProUGUI>().text = KeyText(hint.Keys[i]);
                 }
@@ -409,28 +409,28 @@ internal static class PhotoKeyHints
     /// the game's font and colours without having to reference any of those.
     private static TMPro.TextMeshProUGUI AddText(Transform template, Transform parent, string text)
     {
-        var consoleObject = Object.Instantiate(template.gameObject, parent, false);
-        consoleObject.SetActive(true);
+        var textObject = Object.Instantiate(template.gameObject, parent, false);
+        textObject.SetActive(true);
 
         // The copy carries the original's layout element, which would fix its width; the width
         // is set per column instead.
-        var layout = consoleObject.GetComponent<LayoutElement>();
+        var layout = textObject.GetComponent<LayoutElement>();
 
         if (layout != null)
         {
             Object.DestroyImmediate(layout);
         }
 
-        var consoleText = consoleObject.GetComponent<TMPro.TextMeshProUGUI>();
+        var textMesh = textObject.GetComponent<TMPro.TextMeshProUGUI>();
         // Auto sizing would override the font size set here.
-        consoleText.enableAutoSizing = false;
-        consoleText.fontSize = LabelFontSize;
+        textMesh.enableAutoSizing = false;
+        textMesh.fontSize = LabelFontSize;
         // Keep every label on a single line.
-        consoleText.textWrappingMode = TMPro.TextWrappingModes.NoWrap;
+        textMesh.textWrappingMode = TMPro.TextWrappingModes.NoWrap;
 
-        consoleText.text = text;
+        textMesh.text = text;
 
-        return consoleText;
+        return textMesh;
     }
 
     private static void Reset()

@@ -348,9 +348,9 @@ internal static class PhotoMode
 
         // Covers slots 1 to 8 and uses only the first one pressed. Both of its bindings are reset
         // so nothing reading them later this frame sees the press again.
-        for (int b = 1; b <= 8; b++)
+        for (int slot = 1; slot <= 8; slot++)
         {
-            string primary = "Hotbar" + b.ToString(CultureInfo.InvariantCulture);
+            string primary = "Hotbar" + slot.ToString(CultureInfo.InvariantCulture);
             if (!ZInput.GetButtonDown(primary) && !ZInput.GetButtonDown(primary + "Alt"))
             {
                 continue;
@@ -358,7 +358,7 @@ internal static class PhotoMode
 
             ZInput.ResetButtonStatus(primary);
             ZInput.ResetButtonStatus(primary + "Alt");
-            player.UseHotbarItem(b);
+            player.UseHotbarItem(slot);
             return;
         }
     }
@@ -498,7 +498,7 @@ internal static class PhotoMode
         // fast multiplier. The speed itself from the scroll with Alt, and the roll from its keys,
         // here, since the fly speed is ours and the roll the game's camera never had.
         Vector3 move = Vector3.zero;
-        float speed = 1f;
+        float multiplier = 1f;
 
         bool building = PhotoBuilding.IsActive();
 
@@ -510,12 +510,12 @@ internal static class PhotoMode
             _roll = 0f;
         }
 
-        // When input is blocked, move stays zero and speed stays 1, but smoothing still runs, so a
-        // smoothed camera coasts to a stop.
+        // When input is blocked, move stays zero and the multiplier stays 1, but smoothing still runs,
+        // so a smoothed camera coasts to a stop.
         if (!CameraController.Blocked() && !Hud.IsPieceSelectionVisible())
         {
             move = ReadInput(camera, dt, building, out bool running);
-            speed = running && !building ? _fastMultiplier.Value : 1f;
+            multiplier = running && !building ? _fastMultiplier.Value : 1f;
         }
 
         PhotoHud.Hide();
@@ -536,7 +536,7 @@ internal static class PhotoMode
         Vector3 goal = target * new Vector3(move.x, 0f, move.z) + Vector3.up * move.y;
         // For example, a speed of 5 with a run multiplier of 4 gives a goal of 20 metres per
         // second.
-        goal *= _speed * speed;
+        goal *= _speed * multiplier;
 
         _velocity = _smoothing.Value <= 0f
             ? goal
