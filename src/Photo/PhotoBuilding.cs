@@ -50,7 +50,7 @@ internal static class PhotoBuilding
     // -1 until the first one.
     public static int InputFrame { get; private set; } = -1;
 
-    // Whether this model's player has no build tools at all: it's photo mode,
+    // Whether this character may hold no build tools at all: it's photo mode,
     // building is switched off and "No build tools when building is off" is
     // switched on. Only the local player has a photo mode, so anyone else is
     // never blocked.
@@ -66,8 +66,8 @@ internal static class PhotoBuilding
     private static bool IsBuildTool(ItemDrop.ItemData item) =>
         item?.m_shared?.m_buildPieces != null;
 
-    // Whether a model may equip this item. Hammers, cultivators, hoes and every
-    // other build tool fail and warn when they're blocked.
+    // Whether the character is refused this item. Hammers, cultivators, hoes and
+    // every other build tool fail and warn when they're blocked.
     public static bool BlocksEquip(Humanoid character, ItemDrop.ItemData item)
     {
         // True refuses the equip. Any other item, or a player who isn't blocked, gets false with
