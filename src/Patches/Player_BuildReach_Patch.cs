@@ -63,7 +63,7 @@ namespace BetterCamera.Patches
             if (eyes == 0 || ranges == 0)
                 throw new InvalidOperationException("Player." + original.Name + " no longer measures build reach from the eyes.");
 
-            return code.AsEnumerable();
+            return code;
         }
     }
 }
