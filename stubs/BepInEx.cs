@@ -95,16 +95,21 @@ namespace BepInEx.Configuration
         public object[] Tags { get; }
     }
 
+    public class ConfigDefinition
+    {
+        public ConfigDefinition(string section, string key) { Section = section; Key = key; }
+        public string Section { get; }
+        public string Key { get; }
+    }
+
     public abstract class ConfigEntryBase
     {
         internal ConfigEntryBase(string section, string key, ConfigDescription description)
         {
-            Section = section;
-            Key = key;
+            Definition = new ConfigDefinition(section, key);
             Description = description;
         }
-        public string Section { get; }
-        public string Key { get; }
+        public ConfigDefinition Definition { get; }
         public ConfigDescription Description { get; }
         internal abstract string Text { get; set; }
     }
@@ -164,7 +169,7 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description = null)
         {
-            if (_entries.FirstOrDefault(e => e.Section == section && e.Key == key) is ConfigEntry<T> existing)
+            if (_entries.FirstOrDefault(e => e.Definition.Section == section && e.Definition.Key == key) is ConfigEntry<T> existing)
                 return existing;
             var entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
             _entries.Add(entry);
@@ -177,7 +182,7 @@ namespace BepInEx.Configuration
         {
             foreach (var pair in Read())
             {
-                var entry = _entries.FirstOrDefault(e => e.Section == pair.Key.Item1 && e.Key == pair.Key.Item2);
+                var entry = _entries.FirstOrDefault(e => e.Definition.Section == pair.Key.Item1 && e.Definition.Key == pair.Key.Item2);
                 if (entry != null) TrySet(entry, pair.Value);
             }
         }
@@ -185,7 +190,7 @@ namespace BepInEx.Configuration
         public void Save()
         {
             var lines = new List<string>();
-            var all = _entries.Select(e => (e.Section, e.Key, e.Text))
+            var all = _entries.Select(e => (e.Definition.Section, e.Definition.Key, e.Text))
                 .Concat(_orphans.Select(o => (o.Key.Item1, o.Key.Item2, o.Value)));
             foreach (var group in all.GroupBy(e => e.Item1))
             {

@@ -38,7 +38,7 @@ namespace BetterCamera.Core
                 config.Bind(section, key + " Modifier", defaultModifier,
                     "Held with the \"" + key + "\" key: None, Alt, Ctrl or Shift."));
             // Binding the same setting again, as a reloaded plug-in does, replaces the old binding.
-            Bound.RemoveAll(b => b.KeyEntry.Section == section && b.KeyEntry.Key == key);
+            Bound.RemoveAll(b => b.KeyEntry.Definition.Section == section && b.KeyEntry.Definition.Key == key);
             Bound.Add(binding);
             return binding;
         }
