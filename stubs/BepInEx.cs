@@ -169,7 +169,7 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description = null)
         {
-            if (_entries.FirstOrDefault(e => e.Definition.Section == section && e.Definition.Key == key) is ConfigEntry<T> existing)
+            if (Find(section, key) is ConfigEntry<T> existing)
                 return existing;
             var entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
             _entries.Add(entry);
@@ -182,7 +182,7 @@ namespace BepInEx.Configuration
         {
             foreach (var pair in Read())
             {
-                var entry = _entries.FirstOrDefault(e => e.Definition.Section == pair.Key.Item1 && e.Definition.Key == pair.Key.Item2);
+                var entry = Find(pair.Key.Item1, pair.Key.Item2);
                 if (entry != null) TrySet(entry, pair.Value);
             }
         }
@@ -201,6 +201,9 @@ namespace BepInEx.Configuration
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(ConfigFilePath)));
             File.WriteAllLines(ConfigFilePath, lines);
         }
+
+        private ConfigEntryBase Find(string section, string key) =>
+            _entries.FirstOrDefault(e => e.Definition.Section == section && e.Definition.Key == key);
 
         internal void Changed()
         {
